@@ -21,7 +21,7 @@ namespace DAL
                 String textcon = objReader.ReadToEnd();
                 objReader.Close();
 
-                FileStream fs = new FileStream(startupPath + "\\DRATEVEXLog.txt", FileMode.Append);
+                FileStream fs = new FileStream(startupPath + "\\DRATEVEXLog.txt", FileMode.Create);
                 StreamWriter sw = new StreamWriter(fs, Encoding.Default);
                 sw.WriteLine(textcon);
                 sw.WriteLine(shopName + "\t" + System.DateTime.Now.ToString() + "\r\n");
