@@ -9,7 +9,7 @@ namespace DAL
     {
         public DataSet GetLastVersion(int IsFile)
         {
-            SqlConnection conn = new SqlConnection(SQLHelper.Sqlserver.connectionString);
+            using SqlConnection conn = new SqlConnection(SQLHelper.Sqlserver.connectionString);
             conn.Open();
             string sql = "select top 1 * from Version where IsFile=" + IsFile + " order by UpdateTime desc";
             try

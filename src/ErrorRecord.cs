@@ -16,7 +16,7 @@ namespace DAL
         /// <returns></returns>
         public long InsertError(string message, string sql, DateTime time)
         {
-            SqlConnection conn = new SqlConnection(SQLHelper.Sqlserver.connectionString);
+            using SqlConnection conn = new SqlConnection(SQLHelper.Sqlserver.connectionString);
             conn.Open();
             string ip = "";
             string str = "insert into Error(error,ErrorMessage,time,ip) values(@error,@errorMessage,@time,@ip)";
@@ -25,7 +25,7 @@ namespace DAL
             {
                 cmd.Parameters.AddWithValue("@error", (object)message ?? "");
                 cmd.Parameters.AddWithValue("@errorMessage", (object)sql ?? "");
-                cmd.Parameters.AddWithValue("@time", System.DateTime.Now);
+                cmd.Parameters.AddWithValue("@time", time);
                 cmd.Parameters.AddWithValue("@ip", ip);
                 result = cmd.ExecuteNonQuery();
             }
@@ -45,9 +45,9 @@ namespace DAL
                string url = "http://www.3322.org/dyndns/getip";
                System.Uri u = new System.Uri(url);
                System.Net.WebRequest wReq = System.Net.WebRequest.Create(u);
-               System.Net.WebResponse wResp = wReq.GetResponse();
+               using System.Net.WebResponse wResp = wReq.GetResponse();
                System.IO.Stream s = wResp.GetResponseStream();
-               System.IO.StreamReader sr = new System.IO.StreamReader(s, System.Text.Encoding.Default);
+               using System.IO.StreamReader sr = new System.IO.StreamReader(s, System.Text.Encoding.Default);
                string all = sr.ReadToEnd(); //读取网站的数据 
                all = all.Replace("\n", "");
                return all;

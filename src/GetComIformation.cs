@@ -33,7 +33,7 @@ namespace DAL
                     strSql.Append(AddParameter(parameters, Model.props ?? "") + ",");
                     strSql.Append(AddParameter(parameters, Model.nick ?? "") + ",");
                     //单引号去除
-                    Model.title = Model.title.Replace("'", "");
+                    Model.title = (Model.title ?? "").Replace("'", "");
                     strSql.Append(AddParameter(parameters, Model.title) + ",");
                     //简称
                     strSql.Append(AddParameter(parameters, Model.ShortTitle ?? "") + ",");
@@ -93,8 +93,10 @@ namespace DAL
                 string strSql1 = "delete from GoodsList where ShopId=" + shopid + " and Num_iid not in" + Num_iid;
                 SQLHelper.Sqlserver.ExecuteSql(strSql1, connection);
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ErrorRecord error = new ErrorRecord();
+                error.InsertError(e.Message, "", System.DateTime.Now);
             }
             {
                 long result = 0;
@@ -144,8 +146,7 @@ namespace DAL
                         if (rs == 0)
                         {
                             //SQL没有则插入
-                            InsertCommon(Model, connection,Is_Syn);
-                            result++;
+                            result = result + InsertCommon(Model, connection,Is_Syn);
                         }
                         result = result + rs;
                     }
@@ -219,7 +220,7 @@ namespace DAL
         }
         public long DeleteGoods(string num_iid,string con)
         {
-            SqlConnection connection = new SqlConnection(con);
+            using SqlConnection connection = new SqlConnection(con);
             connection.Open();
             List<SqlParameter> parameters = new List<SqlParameter>();
             string sql = "delete from GoodsList where Num_iid=" + AddParameter(parameters, num_iid);

@@ -15,7 +15,7 @@ namespace DAL
             try
             {
                 string sql = "select * from ServerConfig where Mark=1";
-                SqlConnection conn_sql = new SqlConnection(SQLHelper.Sqlserver.connectionString); 
+                using SqlConnection conn_sql = new SqlConnection(SQLHelper.Sqlserver.connectionString); 
                 conn_sql.Open();
                 DataSet ds = SQLHelper.Sqlserver.Query(sql, conn_sql);
                 return ds;

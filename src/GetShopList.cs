@@ -465,7 +465,7 @@ namespace DAL
         /// <returns></returns>
         public DataSet GetShopTradeConnection(long shopid)
         {
-            SqlConnection conn = new SqlConnection(Sqlserver.connectionString);
+            using SqlConnection conn = new SqlConnection(Sqlserver.connectionString);
             conn.Open();
             string sql = "select * from ServerLink where ShopId=" + shopid;
             DataSet ds = Sqlserver.Query(sql, conn);
@@ -480,7 +480,7 @@ namespace DAL
         /// <returns></returns>
         public DataSet GetShopServerConnection(long serverId)
         {
-            SqlConnection conn = new SqlConnection(Sqlserver.connectionString);
+            using SqlConnection conn = new SqlConnection(Sqlserver.connectionString);
             conn.Open();
             string sql = "select * from ServerConfig where ServerId=" + serverId;
             DataSet ds = Sqlserver.Query(sql, conn);

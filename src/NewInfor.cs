@@ -17,7 +17,7 @@ namespace DAL
         public DataSet GetNewList()
         {
             string sql = "select TOP 6 * from [UserData].[dbo].[News] where Using=1 order by UpdateTime desc";
-            SqlConnection conn = new SqlConnection(SQLHelper.Sqlserver.ConnectionShopinfo);
+            using SqlConnection conn = new SqlConnection(SQLHelper.Sqlserver.ConnectionShopinfo);
             conn.Open();
             DataSet ds = SQLHelper.Sqlserver.Query(sql, conn);
             conn.Close();
@@ -34,7 +34,7 @@ namespace DAL
         public DataSet GetHelpList()
         {
             string sql = "select TOP 4 * from [UserData].[dbo].[News] where Using=2 order by UpdateTime desc";
-            SqlConnection conn = new SqlConnection(SQLHelper.Sqlserver.ConnectionShopinfo);
+            using SqlConnection conn = new SqlConnection(SQLHelper.Sqlserver.ConnectionShopinfo);
             conn.Open();
             DataSet ds = SQLHelper.Sqlserver.Query(sql, conn);
             conn.Close();

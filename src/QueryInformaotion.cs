@@ -15,9 +15,13 @@ namespace DAL
         {
             string strsql = "";
             List<SqlParameter> parameters = new List<SqlParameter>();
-            if (Tid == "" || Oid == "")
+            if (Tid == "")
             {
                 strsql = string.Format("select * from OrdersList where ShopId={0}", shopid);
+            }
+            else if (Oid == "")
+            {
+                strsql = string.Format("select * from OrdersList where Tid={0} and ShopId={1}", AddParameter(parameters, Tid), shopid);
             }
             else
             {
@@ -86,9 +90,13 @@ namespace DAL
         {
             string strsql = "";
             List<SqlParameter> parameters = new List<SqlParameter>();
-            if (Tid == "" || Oid=="")
+            if (Tid == "")
             {
                 strsql = string.Format("delete from OrdersList where ShopId={0}", shopid);
+            }
+            else if (Oid == "")
+            {
+                strsql = string.Format("delete from OrdersList where Tid={0} and ShopId={1}", AddParameter(parameters, Tid), shopid);
             }
             else
             {

@@ -37,7 +37,7 @@ namespace DAL
                         strSql.Append(AddText(cmd, "@Seller_nick", Trade.seller_nick) + ",");
                         if (Trade.created.CompareTo(DateTime.Parse("1991-09-09 00:00:00")) > 0)
                         {
-                            strSql.Append("'" + Trade.created + "',");
+                            strSql.Append("'" + Trade.created.ToString("s") + "',");
                         }
                         else
                         {
@@ -47,7 +47,7 @@ namespace DAL
                         strSql.Append(Trade.sku_id + ",");
                         strSql.Append(AddText(cmd, "@Outer_iid", Trade.out_iid) + ",");
                         strSql.Append(AddText(cmd, "@Outer_sku_id", Trade.out_sku_id) + ",");
-                        Trade.title = Trade.title.Replace("'","");
+                        Trade.title = (Trade.title ?? "").Replace("'","");
                         strSql.Append(AddText(cmd, "@Title", Trade.title) + ",");
                         strSql.Append(AddText(cmd, "@Pic_path", Trade.pic_path) + ",");
                         strSql.Append(Trade.price + ",");
@@ -106,7 +106,7 @@ namespace DAL
                         }
                         else
                         {
-                            strSql.Append("Created='" + Trade.created + "',");
+                            strSql.Append("Created='" + Trade.created.ToString("s") + "',");
                         }
                         strSql.Append("Num_iid=" + Trade.num_iid + ",");
                         strSql.Append("Sku_id=" + Trade.sku_id + ",");
@@ -220,6 +220,8 @@ namespace DAL
             }
             catch (Exception ex)
             {
+                ErrorRecord err = new ErrorRecord();
+                err.InsertError(ex.Message, sql, DateTime.Now);
                 ret = 0;
             }
             conn.Close();

@@ -46,7 +46,7 @@ namespace DAL
                         strSql.Append(AddText(cmd, "@Buyer_alipay_no", Trade.buyer_alipay_no) + ",");
                         if (Trade.created.CompareTo(DateTime.Parse("1999-09-09 00:00:00")) > 0)
                         {
-                            strSql.Append("'" + Trade.created + "',");
+                            strSql.Append("'" + Trade.created.ToString("s") + "',");
                         }
                         else
                         {
@@ -54,7 +54,7 @@ namespace DAL
                         }
                         if (Trade.pay_time.CompareTo(DateTime.Parse("1999-09-09 00:00:00")) > 0)
                         {
-                            strSql.Append("'" + Trade.pay_time + "',");
+                            strSql.Append("'" + Trade.pay_time.ToString("s") + "',");
                         }
                         else
                         {
@@ -62,7 +62,7 @@ namespace DAL
                         }
                         if (Trade.consign_time.CompareTo(DateTime.Parse("1999-09-09 00:00:00")) > 0)
                         {
-                            strSql.Append("'" + Trade.consign_time + "',");
+                            strSql.Append("'" + Trade.consign_time.ToString("s") + "',");
                         }
                         else
                         {
@@ -70,7 +70,7 @@ namespace DAL
                         }
                         if (Trade.end_time.CompareTo(DateTime.Parse("1999-09-09 00:00:00")) > 0)
                         {
-                            strSql.Append("'" + Trade.end_time + "',");
+                            strSql.Append("'" + Trade.end_time.ToString("s") + "',");
                         }
                         else
                         {
@@ -78,7 +78,7 @@ namespace DAL
                         }
                         if (Trade.modified.CompareTo(DateTime.Parse("1999-09-09 00:00:00")) > 0)
                         {
-                            strSql.Append("'" + Trade.modified + "',");
+                            strSql.Append("'" + Trade.modified.ToString("s") + "',");
                         }
                         else
                         {
@@ -225,7 +225,7 @@ namespace DAL
                     }
                     else
                     {
-                        strSql.Append("Created='" + trade.created + "',");
+                        strSql.Append("Created='" + trade.created.ToString("s") + "',");
                     }
                     if (trade.pay_time < DateTime.Parse("1999-09-09 00:00:00"))
                     {
@@ -233,7 +233,7 @@ namespace DAL
                     }
                     else
                     {
-                        strSql.Append("Pay_time='" + trade.pay_time + "',");
+                        strSql.Append("Pay_time='" + trade.pay_time.ToString("s") + "',");
                     }
                     if (trade.consign_time < DateTime.Parse("1999-09-09 00:00:00"))
                     {
@@ -241,7 +241,7 @@ namespace DAL
                     }
                     else
                     {
-                        strSql.Append("Consign_time='" + trade.consign_time + "',");
+                        strSql.Append("Consign_time='" + trade.consign_time.ToString("s") + "',");
                     }
                     if (trade.end_time < DateTime.Parse("1999-09-09 00:00:00"))
                     {
@@ -249,7 +249,7 @@ namespace DAL
                     }
                     else
                     {
-                        strSql.Append("End_time='" + trade.end_time + "',");
+                        strSql.Append("End_time='" + trade.end_time.ToString("s") + "',");
                     }
                     if (trade.modified < DateTime.Parse("1999-09-09 00:00:00"))
                     {
@@ -257,7 +257,7 @@ namespace DAL
                     }
                     else
                     {
-                        strSql.Append("Modified='" + trade.modified + "',");
+                        strSql.Append("Modified='" + trade.modified.ToString("s") + "',");
                     }
                     strSql.Append("Status=" + AddText(cmd, "@Status", trade.status) + ",");
                     strSql.Append("Total_fee=" + trade.total_fee + ",");
@@ -342,7 +342,7 @@ namespace DAL
                         strSql.Append("Buyer_message=" + AddText(cmd, "@Buyer_message", Trade.buyer_message) + ",");
                         strSql.Append("Seller_memo=" + AddText(cmd, "@Seller_memo", Trade.seller_memo) + ",");
                         strSql.Append("Receiver_name=" + AddText(cmd, "@Receiver_name", Trade.receiver_name) + ",");
-                        strSql.Append("Receiver_mobile=" + AddText(cmd, "@Receiver_mobile", Trade.receiver_mobile.Replace("'", "")) + ",");
+                        strSql.Append("Receiver_mobile=" + AddText(cmd, "@Receiver_mobile", (Trade.receiver_mobile ?? "").Replace("'", "")) + ",");
                         strSql.Append("Receiver_state=" + AddText(cmd, "@Receiver_state", Trade.receiver_state) + ",");
                         strSql.Append("Receiver_city=" + AddText(cmd, "@Receiver_city", Trade.receiver_city) + ",");
                         strSql.Append("Receiver_district=" + AddText(cmd, "@Receiver_district", Trade.receiver_district) + ",");
@@ -350,11 +350,12 @@ namespace DAL
                         strSql.Append(" where ShopId=" + shopid + " and ");
                         strSql.Append("Tid=" + Trade.tid);
                         cmd.CommandText = strSql.ToString();
-                        ret = cmd.ExecuteNonQuery();
-                        if (ret >= 1)
+                        long ret_s = cmd.ExecuteNonQuery();
+                        if (ret_s >= 1)
                         {
                             UpList.Add(Trade);
                         }
+                        ret = ret + ret_s;
                     }
                     catch (Exception ex)
                     {
@@ -435,6 +436,8 @@ namespace DAL
             }
             catch(Exception ex)
             {
+                ErrorRecord err = new ErrorRecord();
+                err.InsertError(ex.Message, sql, DateTime.Now);
                 ret = 0;
             }
             conn.Close();

@@ -21,14 +21,20 @@ namespace DAL
             foreach (Model.Logistics obj in list)
             {
                 StringBuilder strSql = new StringBuilder();
+                SqlTransaction transaction = conn.BeginTransaction();
                 try
                 {
                     //更改databel数据----删除
-                    DeleteInportLogic(obj.shopid, obj.tid, connecstring);
+                    using (SqlCommand delete = new SqlCommand("delete from PostList where Tid=@Tid and ShopId=@ShopId", conn, transaction))
+                    {
+                        delete.Parameters.AddWithValue("@Tid", obj.tid);
+                        delete.Parameters.AddWithValue("@ShopId", obj.shopid);
+                        delete.ExecuteNonQuery();
+                    }
                     //更改databel数据----插入
                     strSql.Append("insert into PostList(Tid,Order_code,ShopId,PostType,Seller_nick,Buyer_nick,Receiver_name,Receiver_mobile,Receiver_phone,Receiver_state,Receiver_city,Receiver_district,Receiver_address,Type,Freight_payer,Company_name,Out_sid,PostTime,Modified,Weight,Price,PostMemo) values(");
                     strSql.Append("@Tid,@Order_code,@ShopId,@PostType,@Seller_nick,@Buyer_nick,@Receiver_name,@Receiver_mobile,@Receiver_phone,@Receiver_state,@Receiver_city,@Receiver_district,@Receiver_address,@Type,@Freight_payer,@Company_name,@Out_sid,@PostTime,@Modified,@Weight,@Price,@PostMemo)");
-                    using (SqlCommand cmd = new SqlCommand(strSql.ToString(), conn))
+                    using (SqlCommand cmd = new SqlCommand(strSql.ToString(), conn, transaction))
                     {
                         cmd.Parameters.AddWithValue("@Tid", obj.tid);
                         cmd.Parameters.AddWithValue("@Order_code", Text(obj.order_code));
@@ -75,9 +81,11 @@ namespace DAL
                         cmd.Parameters.AddWithValue("@PostMemo", Text(obj.postmemo));
                         i = i + cmd.ExecuteNonQuery();
                     }
+                    transaction.Commit();
                 }
                 catch (Exception error)
                 {
+                    transaction.Rollback();
                     ErrorRecord inputInformation = new ErrorRecord();
                     inputInformation.InsertError(error.Message, strSql.ToString(), System.DateTime.Now);
                 }
@@ -182,7 +190,7 @@ namespace DAL
             }
             if (noorderIDlogic.Count > 0)
             {
-                GetShipping(noorderIDlogic, con);
+                result = GetShipping(noorderIDlogic, con);
             }
             conn.Close();
             return result;

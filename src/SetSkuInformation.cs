@@ -33,7 +33,7 @@ namespace DAL
                     strSql.Append(AddParameter(parameters, SetSk.weight) + ",");
                     //規格名稱
                     //宝贝属性 例如颜色:红色;颜色:红色
-                    string[] pro = SetSk.properties_name.Split(';');
+                    string[] pro = (SetSk.properties_name ?? "").Split(';');
                     if (pro[pro.Length - 1].Equals("update"))
                     {
                         string Pro_name = "";
@@ -90,7 +90,7 @@ namespace DAL
                     strSql.Append("Price=" + AddParameter(parameters, SetSk.price) + ",");
                     strSql.Append("Quantity=" + AddParameter(parameters, SetSk.quantity) + ",");
                     //规格名称
-                    string[] pro = SetSk.properties_name.Split(';');
+                    string[] pro = (SetSk.properties_name ?? "").Split(';');
                     if (pro[pro.Length - 1].Equals("update"))
                     {
                         string Pro_name = "";
@@ -98,15 +98,24 @@ namespace DAL
                         {
                             Pro_name = Pro_name + pro[i] + ";";
                         }
-                        Pro_name = Pro_name.Remove(Pro_name.Length - 1);
+                        if (!Pro_name.Equals(""))
+                        {
+                            Pro_name = Pro_name.Remove(Pro_name.Length - 1);
+                        }
                         strSql.Append("Properties_name=" + AddParameter(parameters, Pro_name) + ",");
                     }
                     //规格ID
                     strSql.Append("Sku_spec_id=" + AddParameter(parameters, SetSk.Sku_spec_id) + ",");
                     //自定义属性
                     strSql.Append("Properties=" + AddParameter(parameters, SetSk.Properties ?? "") + ",");
-                    strSql.Append("Created=" + AddParameter(parameters, SetSk.Created) + ",");
-                    strSql.Append("Modified=" + AddParameter(parameters, SetSk.Modified) + ",");
+                    if (SetSk.Created.CompareTo(Convert.ToDateTime("1999-01-01 00:00:00")) > 0)
+                    { strSql.Append("Created=" + AddParameter(parameters, SetSk.Created) + ","); }
+                    else
+                    { strSql.Append("Created=null,"); }
+                    if (SetSk.Modified.CompareTo(Convert.ToDateTime("1999-01-01 00:00:00")) > 0)
+                    { strSql.Append("Modified=" + AddParameter(parameters, SetSk.Modified) + ","); }
+                    else
+                    { strSql.Append("Modified=null,"); }
                     strSql.Append("Barcode=" + AddParameter(parameters, SetSk.Barcode) + " ");
                     strSql.Append("where Sku_id=" + AddParameter(parameters, SetSk.sku_id) + " and ShopId=" + shopid);
                     long rs = ExecuteSql(strSql.ToString(), parameters, connection);
@@ -173,7 +182,7 @@ namespace DAL
         }
         public long DeleteSkuInfo(long num_iid,string con)
         {
-            SqlConnection connection = new SqlConnection(con);
+            using SqlConnection connection = new SqlConnection(con);
             connection.Open();
             string sql = "delete from GoodsProperty where Num_iid=" +num_iid;
             try

@@ -15,7 +15,7 @@ namespace DAL
         {
             try
             {
-                SqlConnection MyConnection = new SqlConnection(SQLHelper.Sqlserver.ConnectionShopinfo);
+                using SqlConnection MyConnection = new SqlConnection(SQLHelper.Sqlserver.ConnectionShopinfo);
                 MyConnection.Open();
                 using (SqlCommand MyCommand = MyConnection.CreateCommand())
                 {
@@ -28,8 +28,10 @@ namespace DAL
                     return recordCount;
                 }
             }
-            catch (Exception)
+            catch (Exception error)
             {
+                ErrorRecord inputInformation = new ErrorRecord();
+                inputInformation.InsertError(error.Message, "", System.DateTime.Now);
                 return 0;
             }
         }
@@ -42,7 +44,7 @@ namespace DAL
         /// <param name="username"></param>
         public DataSet GetUserInfo(string username)
         {
-            SqlConnection conn = new SqlConnection(SQLHelper.Sqlserver.ConnectionShopinfo);
+            using SqlConnection conn = new SqlConnection(SQLHelper.Sqlserver.ConnectionShopinfo);
 
             conn.Open();
             string sql = "select * from UserInfo where UserName=@username";
@@ -71,10 +73,10 @@ namespace DAL
         public long UpdateUserLoginTime(long userid)
         {
             long value;
-            SqlConnection conn = new SqlConnection(SQLHelper.Sqlserver.ConnectionShopinfo);
+            using SqlConnection conn = new SqlConnection(SQLHelper.Sqlserver.ConnectionShopinfo);
 
             conn.Open();
-            string sql = "update UserInfo set LastLoginTime='" + System.DateTime.Now + "' where UserId=" + userid;
+            string sql = "update UserInfo set LastLoginTime='" + System.DateTime.Now.ToString("s") + "' where UserId=" + userid;
             try
             {
                 value = SQLHelper.Sqlserver.ExecuteSql(sql, conn);
@@ -94,7 +96,7 @@ namespace DAL
         public long UpdateShopLastServiceTime(long shopid, DateTime date)
         {
             long value;
-            SqlConnection conn = new SqlConnection(SQLHelper.Sqlserver.ConnectionShopinfo);
+            using SqlConnection conn = new SqlConnection(SQLHelper.Sqlserver.ConnectionShopinfo);
 
             conn.Open();
             string sql = "update ShopList set LastServiceTime='" + date + "' where ShopId=" + shopid;
@@ -118,9 +120,9 @@ namespace DAL
         public long InsertActivityUser(long userid, string ip)
         {
             long value;
-            SqlConnection conn = new SqlConnection(SQLHelper.Sqlserver.ConnectionShopinfo);
+            using SqlConnection conn = new SqlConnection(SQLHelper.Sqlserver.ConnectionShopinfo);
             conn.Open();
-            string sql = "insert into ActivityUser(UserId,LoginTime,LoginIP,LoginType) values(" + userid + ",'" + System.DateTime.Now + "',@ip,'0')";
+            string sql = "insert into ActivityUser(UserId,LoginTime,LoginIP,LoginType) values(" + userid + ",'" + System.DateTime.Now.ToString("s") + "',@ip,'0')";
 
             try
             {

@@ -16,7 +16,7 @@ namespace DAL
         {
             try
             {
-                StreamReader objReader = new StreamReader(startupPath + "\\DRATEVEXLog.txt", Encoding.Default);
+                StreamReader objReader = new StreamReader(new FileStream(startupPath + "\\DRATEVEXLog.txt", FileMode.OpenOrCreate), Encoding.Default);
                 //将读出的内容存储在一个String里
                 String textcon = objReader.ReadToEnd();
                 objReader.Close();

@@ -6,8 +6,11 @@ namespace DAL.Custom
 {
     public class DataMemory
     {
+        [ThreadStatic]
         private static SymmetricAlgorithm mCSP;
+        [ThreadStatic]
         private static string txtKey;
+        [ThreadStatic]
         private static string txtIV;
 
         public string Encryption(string Original)

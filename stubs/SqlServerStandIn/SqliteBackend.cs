@@ -1,11 +1,13 @@
 // Stand-in for SQL Server, for running and testing the DAL library on a machine without one.
 // Each database (Initial Catalog) is an in-memory SQLite database that holds the shipped schema;
-// the T-SQL that the library sends is translated to SQLite and run there.
+// the T-SQL that the library sends is translated to SQLite and run there. The lengths of
+// char columns are checked, and a session in a transaction has the databases to itself until it ends.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Microsoft.Data.Sqlite;
 
 namespace SqlServerStandIn
@@ -78,6 +80,35 @@ namespace SqlServerStandIn
             }
         }
 
+        /// <summary>
+        /// Begins (begin) or ends (commit, rollback) the transaction of the calling session
+        /// </summary>
+        public void Transaction(string catalog, string command)
+        {
+            if (command == "begin")
+            {
+                Monitor.Enter(gate);
+                try
+                {
+                    Execute(catalog, command, new Dictionary<string, object>());
+                }
+                catch
+                {
+                    Monitor.Exit(gate);
+                    throw;
+                }
+                return;
+            }
+            try
+            {
+                Execute(catalog, command, new Dictionary<string, object>());
+            }
+            finally
+            {
+                Monitor.Exit(gate);
+            }
+        }
+
         private SqliteConnection Open(string catalog)
         {
             if (!catalogs.TryGetValue(catalog, out SqliteConnection conn))
@@ -86,7 +117,7 @@ namespace SqlServerStandIn
                 conn.Open();
                 using (SqliteCommand cmd = conn.CreateCommand())
                 {
-                    cmd.CommandText = Translate(schema, catalog);
+                    cmd.CommandText = Regex.Replace(Translate(schema, catalog), @"\b(\w+)(\s+n?(?:var)?char\s*\(\s*(\d+)\s*\))", "$1$2 check(length($1) <= $3)", RegexOptions.IgnoreCase);
                     cmd.ExecuteNonQuery();
                 }
                 catalogs[catalog] = conn;

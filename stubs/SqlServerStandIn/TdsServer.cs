@@ -1,6 +1,6 @@
 // Stand-in for SQL Server, for running and testing the DAL library on a machine without one.
 // It speaks the part of TDS 7.4 that System.Data.SqlClient uses: PRELOGIN without encryption,
-// LOGIN7, SQL batches, sp_executesql RPC calls, result sets, row counts and errors.
+// LOGIN7, SQL batches, sp_executesql RPC calls, transactions, result sets, row counts and errors.
 using System;
 using System.Collections.Generic;
 using System.Data.Common;
@@ -19,6 +19,7 @@ namespace SqlServerStandIn
     {
         private static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
         private static readonly DateTime BaseDate = new DateTime(1900, 1, 1);
+        private static long descriptors;
 
         /// <summary>
         /// Starts listening at the port that the settings' connection strings name; returns the port
@@ -49,6 +50,7 @@ namespace SqlServerStandIn
         {
             string catalog = "master";
             int packetSize = 4096;
+            long transaction = 0;
             using (client)
             using (NetworkStream stream = client.GetStream())
             {
@@ -88,6 +90,9 @@ namespace SqlServerStandIn
                             case 0x06:
                                 w.Done(0xFD, 0x20, 0, 0);
                                 break;
+                            case 0x0E:
+                                transaction = RunTransaction(w, backend, catalog, new Reader(message), transaction);
+                                break;
                             default:
                                 w.Done(0xFD, 0, 0, 0);
                                 break;
@@ -97,6 +102,13 @@ namespace SqlServerStandIn
                 }
                 catch (IOException)
                 {
+                }
+                finally
+                {
+                    if (transaction != 0)
+                    {
+                        backend.Transaction(catalog, "rollback");
+                    }
                 }
             }
         }
@@ -199,6 +211,44 @@ namespace SqlServerStandIn
             w.UShort(ack.Length);
             w.Bytes(ack.ToArray());
             w.Done(0xFD, 0, 0, 0);
+        }
+
+        /// <summary>
+        /// A transaction manager request: TM_BEGIN_XACT (5), TM_COMMIT_XACT (7) or TM_ROLLBACK_XACT (8);
+        /// returns the descriptor of the session's transaction, 0 when it has none
+        /// </summary>
+        private static long RunTransaction(TokenWriter w, SqliteBackend backend, string catalog, Reader r, long transaction)
+        {
+            r.Skip(r.Int() - 4);
+            ushort request = r.UShort();
+            try
+            {
+                if (request == 5 && transaction == 0)
+                {
+                    backend.Transaction(catalog, "begin");
+                    transaction = Interlocked.Increment(ref descriptors);
+                    w.EnvChange(8, BitConverter.GetBytes(transaction), new byte[0], false);
+                }
+                else if ((request == 7 || request == 8) && transaction != 0)
+                {
+                    long ended = transaction;
+                    transaction = 0;
+                    backend.Transaction(catalog, request == 7 ? "commit" : "rollback");
+                    w.EnvChange((byte)(request + 2), new byte[0], BitConverter.GetBytes(ended), false);
+                }
+                else
+                {
+                    throw new NotSupportedException("Transaction request " + request + " is not supported here.");
+                }
+            }
+            catch (Exception ex)
+            {
+                w.Error(ex.Message);
+                w.Done(0xFD, 0x02, 0, 0);
+                return transaction;
+            }
+            w.Done(0xFD, 0, 0, 0);
+            return transaction;
         }
 
         private static void RunRpc(TokenWriter w, SqliteBackend backend, string catalog, Reader r)

@@ -94,6 +94,10 @@ namespace DAL.Tests
             DataTable open = new GetPublicConnectionString().GetConnection().Tables[0];
             Assert.Contains(open.Rows.Cast<DataRow>(), r => (int)r["ServerId"] == server);
             Assert.All(open.Rows.Cast<DataRow>(), r => Assert.Equal(1, (int)r["Mark"]));
+            for (int i = 0; i < 100; i++)
+            {
+                Assert.NotNull(new GetPublicConnectionString().GetConnection());
+            }
         }
 
         [Fact]
@@ -159,15 +163,14 @@ namespace DAL.Tests
         }
 
         [Fact]
-        public void WriteLog_fails_without_the_log_file_and_appends_once_when_it_is_there()
+        public void WriteLog_creates_the_log_file_and_appends_once_to_it()
         {
             string dir = Path.Combine(Path.GetTempPath(), "daylog" + Database.NewId());
-            Assert.False(WriteDayLog.WriteLog("shop", "first", dir));
             string file = dir + "\\DRATEVEXLog.txt";
-            File.WriteAllText(file, "old");
+            Assert.True(WriteDayLog.WriteLog("shop", "first", dir));
             Assert.True(WriteDayLog.WriteLog("shop", "second", dir));
             string text = File.ReadAllText(file);
-            Assert.Equal(1, text.Split("old").Length - 1);
+            Assert.Equal(1, text.Split("first").Length - 1);
             Assert.Contains("second", text);
             File.Delete(file);
         }

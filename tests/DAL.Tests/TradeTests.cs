@@ -62,6 +62,7 @@ namespace DAL.Tests
             DataRow row = Rows("GoodsProperty", id).Rows.Cast<DataRow>().Single(r => (long)r["Sku_id"] == id);
             Assert.Equal(4L, row["Quantity"]);
             Assert.Equal("color:pink", row["Properties_name"]);
+            Assert.Equal(1, skus.UpdateSkuList(new List<Sku> { new Sku { shopid = id, num_iid = id, sku_id = id, quantity = 7, properties_name = "color:red" } }, id, trade, 0));
             using (SqlConnection conn = new SqlConnection(trade))
             {
                 conn.Open();
@@ -120,17 +121,22 @@ namespace DAL.Tests
             Assert.Equal(1, logistics.GetShipping(new List<Logistics> { post }, trade));
             Assert.Equal(1, logistics.GetShipping(new List<Logistics> { post }, trade));
             Assert.Equal(1.5m, Assert.Single(Rows("PostList", id).Rows.Cast<DataRow>())["Weight"]);
+            Logistics tooLong = new Logistics { tid = id, shopid = id, receiver_mobile = new string('1', 51) };
+            Assert.Equal(0, logistics.GetShipping(new List<Logistics> { tooLong }, trade));
+            Assert.Equal("138", Assert.Single(Rows("PostList", id).Rows.Cast<DataRow>())["Receiver_mobile"]);
             post.receiver_name = "Wang";
             Assert.Equal(1, logistics.UpdateLogicSingleInfo(new List<Logistics> { post }, id, id.ToString(), trade));
             Assert.Equal(1, main.UpdateLogicSingleInfo(new List<Logistics> { post }, id, id.ToString(), trade));
             Assert.Equal("Wang", Rows("PostList", id).Rows[0]["Receiver_name"]);
             Assert.Equal("Wang", Rows("TradeList", id).Rows.Cast<DataRow>().Single(r => (long)r["Tid"] == id)["Receiver_name"]);
             Logistics other = new Logistics { tid = id + 1, shopid = id, receiver_mobile = "1'39", seller_memo = "gift" };
-            Assert.Equal(1, main.UpdateLogicImportInfo(new List<Logistics> { other }, id, trade));
+            Logistics noMobile = new Logistics { tid = id, shopid = id, receiver_name = "Zhao" };
+            Assert.Equal(2, main.UpdateLogicImportInfo(new List<Logistics> { other, noMobile }, id, trade));
             Assert.Equal("139", Rows("TradeList", id).Rows.Cast<DataRow>().Single(r => (long)r["Tid"] == id + 1)["Receiver_mobile"]);
+            Assert.Equal("Zhao", Rows("TradeList", id).Rows.Cast<DataRow>().Single(r => (long)r["Tid"] == id)["Receiver_name"]);
             Assert.Equal(2, Rows("PostList", id).Rows.Count);
             Logistics third = new Logistics { tid = id + 2, shopid = id };
-            logistics.UpdateLogicImportInfo(new List<Logistics> { post, third }, id, trade);
+            Assert.Equal(1, logistics.UpdateLogicImportInfo(new List<Logistics> { post, third }, id, trade));
             Assert.Equal(3, Rows("PostList", id).Rows.Count);
             Assert.Equal(1, logistics.DeleteInportLogic(id, id + 2, trade));
         }
@@ -140,7 +146,7 @@ namespace DAL.Tests
         {
             long id = Database.NewId();
             new SetHisMainInformation().GetTradingList(new List<Trade> { new Trade { tid = id, shopid = id }, new Trade { tid = id + 1, shopid = id } }, trade);
-            new SetHisChildInformation().GetTeadeDetail(new List<TradeDetail> { new TradeDetail { tid = id, oid = id, shopid = id, title = "a" }, new TradeDetail { tid = id, oid = id + 1, shopid = id, title = "b" } }, trade);
+            new SetHisChildInformation().GetTeadeDetail(new List<TradeDetail> { new TradeDetail { tid = id, oid = id, shopid = id, title = "a" }, new TradeDetail { tid = id, oid = id + 1, shopid = id, title = "b" }, new TradeDetail { tid = id + 1, oid = id + 2, shopid = id, title = "c" } }, trade);
             new SetLogicInformation().GetShipping(new List<Logistics> { new Logistics { tid = id, shopid = id } }, trade);
             QueryInformaotion query = new QueryInformaotion();
             using (SqlConnection conn = new SqlConnection(trade))
@@ -152,6 +158,7 @@ namespace DAL.Tests
                 Assert.Equal(2, query.QueryTradeDetail(id.ToString(), "", id, conn).Tables[0].Rows.Count);
                 Assert.Equal(1, query.GgetLogsic(id.ToString(), id, conn).Tables[0].Rows.Count);
                 Assert.Equal(1, query.DeleteTradedetail(id.ToString(), id.ToString(), id, conn));
+                Assert.Equal(1, query.DeleteTradedetail(id.ToString(), "", id, conn));
                 Assert.Equal(1, query.DeleteTradedetail("", "", id, conn));
                 Assert.Equal(1, query.DeleteTrade(id.ToString(), id, conn));
                 Assert.Equal(1, query.DeleteTrade("", id, conn));
@@ -170,7 +177,10 @@ namespace DAL.Tests
             Assert.Equal(id, login.GetUserInfo(name).Tables[0].Rows[0]["UserId"]);
             Assert.Equal(1, login.UpdateUserLoginTime(id));
             Assert.IsType<DateTime>(login.GetUserInfo(name).Tables[0].Rows[0]["LastLoginTime"]);
-            Assert.Equal(1, login.InsertActivityUser(id, "10.0.0.1"));
+            for (int i = 0; i < 101; i++)
+            {
+                Assert.Equal(1, login.InsertActivityUser(id, "10.0.0.1"));
+            }
             Assert.Equal("10.0.0.1", Database.Select(Sqlserver.ConnectionShopinfo, "select LoginIP from ActivityUser where UserId=@p0", id).Rows[0][0]);
             new GetShopList().InsertShopinfo(id, "a", "", "k", "s", "x", 0);
             DateTime end = new DateTime(2027, 8, 9, 10, 11, 12);
