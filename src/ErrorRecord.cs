@@ -23,8 +23,8 @@ namespace DAL
             long result;
             using (SqlCommand cmd = new SqlCommand(str, conn))
             {
-                cmd.Parameters.AddWithValue("@error", (object)message ?? "");
-                cmd.Parameters.AddWithValue("@errorMessage", (object)sql ?? "");
+                cmd.Parameters.AddWithValue("@error", message ?? "");
+                cmd.Parameters.AddWithValue("@errorMessage", sql ?? "");
                 cmd.Parameters.AddWithValue("@time", time);
                 cmd.Parameters.AddWithValue("@ip", ip);
                 result = cmd.ExecuteNonQuery();

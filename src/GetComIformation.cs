@@ -71,7 +71,7 @@ namespace DAL
                 catch (Exception e)
                 {
                     ErrorRecord error = new ErrorRecord();
-                    error.InsertError(e.Message, strSql.ToString(), System.DateTime.Now); ;
+                    error.InsertError(e.Message, strSql.ToString(), System.DateTime.Now);
                 }
             }
             connection.Close();
@@ -86,7 +86,7 @@ namespace DAL
                 string Num_iid = "(";
                 foreach (Commondity ct in list)
                 {
-                    Num_iid = Num_iid + long.Parse(ct.num_iid.ToString()) + ",";
+                    Num_iid = Num_iid + ct.num_iid + ",";
                 }
                 Num_iid = Num_iid.Remove(Num_iid.Length - 1);
                 Num_iid += ")";
@@ -265,7 +265,7 @@ namespace DAL
             catch (Exception e)
             {
                 ErrorRecord error = new ErrorRecord();
-                error.InsertError(e.Message, strSql.ToString(), System.DateTime.Now);
+                error.InsertError(e.Message, strSql, System.DateTime.Now);
                 goods_title = "";
             }
             connection.Close();

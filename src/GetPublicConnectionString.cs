@@ -17,8 +17,7 @@ namespace DAL
                 string sql = "select * from ServerConfig where Mark=1";
                 using SqlConnection conn_sql = new SqlConnection(SQLHelper.Sqlserver.connectionString); 
                 conn_sql.Open();
-                DataSet ds = SQLHelper.Sqlserver.Query(sql, conn_sql);
-                return ds;
+                return SQLHelper.Sqlserver.Query(sql, conn_sql);
             }
             catch (Exception ex)
             {

@@ -509,8 +509,7 @@ namespace DAL
                 Uname = data.Decrypt(dt.Tables[0].Rows[0]["ConnUname"].ToString());
                 Pwd = data.Decrypt(dt.Tables[0].Rows[0]["ConPwd"].ToString());
             }
-            string connectionString = String.Format("Data Source={0};Initial Catalog={1};User ID={2};Password={3}", Ads, DwName, Uname, Pwd);
-            return connectionString;
+            return String.Format("Data Source={0};Initial Catalog={1};User ID={2};Password={3}", Ads, DwName, Uname, Pwd);
         }
         #endregion
 

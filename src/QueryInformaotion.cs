@@ -29,8 +29,7 @@ namespace DAL
             }
             try
             {
-                DataSet ds = Query(strsql, parameters, connection);
-                return ds;
+                return Query(strsql, parameters, connection);
             }
             catch (Exception e)
             {
@@ -53,8 +52,7 @@ namespace DAL
             }
             try
             {
-                DataSet ds = Query(strsql, parameters, connection);
-                return ds;
+                return Query(strsql, parameters, connection);
             }
             catch (Exception e)
             {

@@ -41,7 +41,7 @@ namespace DAL
                         }
                         else
                         {
-                            strSql.Append("null" + ",");
+                            strSql.Append("null,");
                         }
                         strSql.Append(Trade.num_iid + ",");
                         strSql.Append(Trade.sku_id + ",");
@@ -168,12 +168,12 @@ namespace DAL
                 {
                     strSql = "delete from OrdersList where Oid=" + trade.oid 
                         + " and ShopId=" + trade.shopid;
-                    ret = ret + Sqlserver.ExecuteSql(strSql.ToString(), conn);
+                    ret = ret + Sqlserver.ExecuteSql(strSql, conn);
                 }
                 catch (Exception ex)
                 {
                     ErrorRecord err = new ErrorRecord();
-                    err.InsertError(ex.Message, strSql.ToString(), DateTime.Now);
+                    err.InsertError(ex.Message, strSql, DateTime.Now);
                 }
             }
             conn.Close();
@@ -194,12 +194,12 @@ namespace DAL
             string strSql = "select * from OrdersList where " + SQL;
             try
             {
-                ds = Sqlserver.Query(strSql.ToString(), conn);
+                ds = Sqlserver.Query(strSql, conn);
             }
             catch (Exception ex)
             {
                 ErrorRecord err = new ErrorRecord();
-                err.InsertError(ex.Message, strSql.ToString(), DateTime.Now);
+                err.InsertError(ex.Message, strSql, DateTime.Now);
             }
             conn.Close();
             return ds;

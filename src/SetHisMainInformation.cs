@@ -37,7 +37,7 @@ namespace DAL
                         strSql.Append(AddText(cmd, "@Seller_nick", Trade.seller_nick) + ",");
                         if (Trade.alipay_no == null || Trade.alipay_no.Equals(""))
                         {
-                            strSql.Append("null" + ",");
+                            strSql.Append("null,");
                         }
                         else
                         {
@@ -50,7 +50,7 @@ namespace DAL
                         }
                         else
                         {
-                            strSql.Append("null" + ",");
+                            strSql.Append("null,");
                         }
                         if (Trade.pay_time.CompareTo(DateTime.Parse("1999-09-09 00:00:00")) > 0)
                         {
@@ -58,7 +58,7 @@ namespace DAL
                         }
                         else
                         {
-                            strSql.Append("null" + ",");
+                            strSql.Append("null,");
                         }
                         if (Trade.consign_time.CompareTo(DateTime.Parse("1999-09-09 00:00:00")) > 0)
                         {
@@ -66,7 +66,7 @@ namespace DAL
                         }
                         else
                         {
-                            strSql.Append("null" + ",");
+                            strSql.Append("null,");
                         }
                         if (Trade.end_time.CompareTo(DateTime.Parse("1999-09-09 00:00:00")) > 0)
                         {
@@ -74,7 +74,7 @@ namespace DAL
                         }
                         else
                         {
-                            strSql.Append("null" + ",");
+                            strSql.Append("null,");
                         }
                         if (Trade.modified.CompareTo(DateTime.Parse("1999-09-09 00:00:00")) > 0)
                         {
@@ -82,7 +82,7 @@ namespace DAL
                         }
                         else
                         {
-                            strSql.Append("null" + ",");
+                            strSql.Append("null,");
                         }
                         strSql.Append(AddText(cmd, "@Status", Trade.status) + ",");
                         strSql.Append(Trade.total_fee + ",");
@@ -125,13 +125,13 @@ namespace DAL
                         strSql.Append(AddText(cmd, "@Company_name", Trade.Company_name) + ",");
                         if (Trade.Out_sid == null || Trade.Out_sid.Equals(""))
                         {
-                            strSql.Append("NULL" + ",");
+                            strSql.Append("NULL,");
                         }
                         else
                         {
                             strSql.Append(AddText(cmd, "@Out_sid", Trade.Out_sid) + ",");
                         }
-                        strSql.Append("0" + ",");
+                        strSql.Append("0,");
 
                         strSql.Append("0)");
 
@@ -391,12 +391,12 @@ namespace DAL
                 {
                     strSql = "delete from TradeList where Tid=" + trade.tid + 
                                  " and ShopId=" + trade.shopid;
-                    ret = ret + Sqlserver.ExecuteSql(strSql.ToString(), conn);
+                    ret = ret + Sqlserver.ExecuteSql(strSql, conn);
                 }
                 catch (Exception ex)
                 {
                     ErrorRecord err = new ErrorRecord();
-                    err.InsertError(ex.Message, strSql.ToString(), DateTime.Now);
+                    err.InsertError(ex.Message, strSql, DateTime.Now);
                 }
             }
             conn.Close();
@@ -410,12 +410,12 @@ namespace DAL
             string strSql = "select * from TradeList where " + SQL;
             try
             {
-                ds = Sqlserver.Query(strSql.ToString(), conn);
+                ds = Sqlserver.Query(strSql, conn);
             }
             catch (Exception ex)
             {
                 ErrorRecord err = new ErrorRecord();
-                err.InsertError(ex.Message, strSql.ToString(), DateTime.Now);
+                err.InsertError(ex.Message, strSql, DateTime.Now);
             }
             conn.Close();
             return ds;

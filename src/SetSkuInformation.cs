@@ -67,7 +67,7 @@ namespace DAL
                 catch (Exception e)
                 {
                     ErrorRecord error = new ErrorRecord();
-                    error.InsertError(e.Message, strSql.ToString(), System.DateTime.Now); ;
+                    error.InsertError(e.Message, strSql.ToString(), System.DateTime.Now);
                 }
             }
             connection.Close();

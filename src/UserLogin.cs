@@ -52,7 +52,7 @@ namespace DAL
             try
             {
                 SqlCommand cmd = new SqlCommand(sql, conn);
-                cmd.Parameters.AddWithValue("@username", (object)username ?? "");
+                cmd.Parameters.AddWithValue("@username", username ?? "");
                 DataSet ds = new DataSet();
                 new SqlDataAdapter(cmd).Fill(ds);
                 conn.Close();
@@ -127,7 +127,7 @@ namespace DAL
             try
             {
                 SqlCommand cmd = new SqlCommand(sql, conn);
-                cmd.Parameters.AddWithValue("@ip", (object)ip ?? "");
+                cmd.Parameters.AddWithValue("@ip", ip ?? "");
                 value = cmd.ExecuteNonQuery();
 
                 return value;

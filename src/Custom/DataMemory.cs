@@ -15,29 +15,25 @@ namespace DAL.Custom
 
         public string Encryption(string Original)
         {
-            var original = Original;
             txtKey = "<ENCRYPTED_DES_KEY>";
             txtKey = RSADecrypt("", txtKey);
             btnKeyGen();
             txtIV = "<ENCRYPTED_DES_IV>";
             txtIV = RSADecrypt("", txtIV);
             btnIVGen();
-            String Results = EncryptString(original);
-            return Results;
+            return EncryptString(Original);
         }
 
 
         public string Decrypt(string Ciphertext)
         {
-            var Original = Ciphertext;
             txtKey = "<ENCRYPTED_DES_KEY>";
             txtKey = RSADecrypt("", txtKey);
             btnKeyGen();
             txtIV = "<ENCRYPTED_DES_IV>";
             txtIV = RSADecrypt("", txtIV);
             btnIVGen();
-            String Results = DecryptString(Original);
-            return Results;
+            return DecryptString(Ciphertext);
         }
 
 
