@@ -162,9 +162,9 @@ namespace DAL
             }
         }
         #endregion 
-        #region TakeSingleShopToModel  赋值给ShopIron
+        #region TakeSingleShopToModel  赋值给ShopInfo
         /// <summary>
-        /// 赋值给ShopIron
+        /// 赋值给ShopInfo
         /// </summary>
         /// <param name="dt"></param>
         /// <returns></returns>

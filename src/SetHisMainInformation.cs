@@ -160,7 +160,7 @@ namespace DAL
             long ret = 0;
             SqlConnection conn = new SqlConnection(con);
             conn.Open();
-            foreach (Logistics Trade in list)
+            foreach (Logistics logistics in list)
             {
                 StringBuilder strSql = new StringBuilder();
                 using (SqlCommand cmd = conn.CreateCommand())
@@ -168,13 +168,13 @@ namespace DAL
                     try
                     {
                         strSql.Append(@"update TradeList set ");
-                        strSql.Append("Receiver_name=" + AddText(cmd, "@Receiver_name", Trade.receiver_name) + ",");
-                        strSql.Append("Receiver_mobile=" + AddText(cmd, "@Receiver_mobile", Trade.receiver_mobile) + ",");
-                        strSql.Append("Receiver_phone=" + AddText(cmd, "@Receiver_phone", Trade.receiver_phone) + ",");
-                        strSql.Append("Receiver_state=" + AddText(cmd, "@Receiver_state", Trade.receiver_state) + ",");
-                        strSql.Append("Receiver_city=" + AddText(cmd, "@Receiver_city", Trade.receiver_city) + ",");
-                        strSql.Append("Receiver_district=" + AddText(cmd, "@Receiver_district", Trade.receiver_district) + ",");
-                        strSql.Append("Receiver_address=" + AddText(cmd, "@Receiver_address", Trade.receiver_address));
+                        strSql.Append("Receiver_name=" + AddText(cmd, "@Receiver_name", logistics.receiver_name) + ",");
+                        strSql.Append("Receiver_mobile=" + AddText(cmd, "@Receiver_mobile", logistics.receiver_mobile) + ",");
+                        strSql.Append("Receiver_phone=" + AddText(cmd, "@Receiver_phone", logistics.receiver_phone) + ",");
+                        strSql.Append("Receiver_state=" + AddText(cmd, "@Receiver_state", logistics.receiver_state) + ",");
+                        strSql.Append("Receiver_city=" + AddText(cmd, "@Receiver_city", logistics.receiver_city) + ",");
+                        strSql.Append("Receiver_district=" + AddText(cmd, "@Receiver_district", logistics.receiver_district) + ",");
+                        strSql.Append("Receiver_address=" + AddText(cmd, "@Receiver_address", logistics.receiver_address));
                         strSql.Append(" where ShopId=" + shopid + " and ");
                         strSql.Append("Tid=" + AddText(cmd, "@Tid", tid));
                         cmd.CommandText = strSql.ToString();
@@ -331,7 +331,7 @@ namespace DAL
             long ret = 0;
             SqlConnection conn = new SqlConnection(con);
             conn.Open();
-            foreach (Logistics Trade in list)
+            foreach (Logistics logistics in list)
             {
                 StringBuilder strSql = new StringBuilder();
                 using (SqlCommand cmd = conn.CreateCommand())
@@ -339,21 +339,21 @@ namespace DAL
                     try
                     {
                         strSql.Append(@"update TradeList set ");
-                        strSql.Append("Buyer_message=" + AddText(cmd, "@Buyer_message", Trade.buyer_message) + ",");
-                        strSql.Append("Seller_memo=" + AddText(cmd, "@Seller_memo", Trade.seller_memo) + ",");
-                        strSql.Append("Receiver_name=" + AddText(cmd, "@Receiver_name", Trade.receiver_name) + ",");
-                        strSql.Append("Receiver_mobile=" + AddText(cmd, "@Receiver_mobile", (Trade.receiver_mobile ?? "").Replace("'", "")) + ",");
-                        strSql.Append("Receiver_state=" + AddText(cmd, "@Receiver_state", Trade.receiver_state) + ",");
-                        strSql.Append("Receiver_city=" + AddText(cmd, "@Receiver_city", Trade.receiver_city) + ",");
-                        strSql.Append("Receiver_district=" + AddText(cmd, "@Receiver_district", Trade.receiver_district) + ",");
-                        strSql.Append("Receiver_address=" + AddText(cmd, "@Receiver_address", Trade.receiver_address));
+                        strSql.Append("Buyer_message=" + AddText(cmd, "@Buyer_message", logistics.buyer_message) + ",");
+                        strSql.Append("Seller_memo=" + AddText(cmd, "@Seller_memo", logistics.seller_memo) + ",");
+                        strSql.Append("Receiver_name=" + AddText(cmd, "@Receiver_name", logistics.receiver_name) + ",");
+                        strSql.Append("Receiver_mobile=" + AddText(cmd, "@Receiver_mobile", (logistics.receiver_mobile ?? "").Replace("'", "")) + ",");
+                        strSql.Append("Receiver_state=" + AddText(cmd, "@Receiver_state", logistics.receiver_state) + ",");
+                        strSql.Append("Receiver_city=" + AddText(cmd, "@Receiver_city", logistics.receiver_city) + ",");
+                        strSql.Append("Receiver_district=" + AddText(cmd, "@Receiver_district", logistics.receiver_district) + ",");
+                        strSql.Append("Receiver_address=" + AddText(cmd, "@Receiver_address", logistics.receiver_address));
                         strSql.Append(" where ShopId=" + shopid + " and ");
-                        strSql.Append("Tid=" + Trade.tid);
+                        strSql.Append("Tid=" + logistics.tid);
                         cmd.CommandText = strSql.ToString();
                         long ret_s = cmd.ExecuteNonQuery();
                         if (ret_s >= 1)
                         {
-                            UpList.Add(Trade);
+                            UpList.Add(logistics);
                         }
                         ret = ret + ret_s;
                     }

@@ -15,7 +15,7 @@ namespace DAL
         /// </summary>
         public long GetShipping(List<Model.Logistics> list, string connecstring)
         {
-            long i = 0;
+            long result = 0;
             SqlConnection conn = new SqlConnection(connecstring);
             conn.Open();
             foreach (Model.Logistics obj in list)
@@ -79,7 +79,7 @@ namespace DAL
                         cmd.Parameters.AddWithValue("@Weight", obj.weight);
                         cmd.Parameters.AddWithValue("@Price", obj.price);
                         cmd.Parameters.AddWithValue("@PostMemo", Text(obj.postmemo));
-                        i = i + cmd.ExecuteNonQuery();
+                        result = result + cmd.ExecuteNonQuery();
                     }
                     transaction.Commit();
                 }
@@ -91,7 +91,7 @@ namespace DAL
                 }
             }
             conn.Close();
-            return i;
+            return result;
         }
 
         /// <summary>
@@ -161,23 +161,23 @@ namespace DAL
                     strSql.Append("where ShopId=" + shopid + " and ");
                     strSql.Append("Tid=" + obj.tid);
                     ds = SQLHelper.Sqlserver.Query(strSql.ToString(), conn);
-                    long orderid = 0;
+                    long found = 0;
                     if (ds != null)
                     {
                         if (ds.Tables[0].Rows.Count > 0)
                         {
-                            orderid = 1;
+                            found = 1;
                         }
                         else
                         {
-                            orderid = 0;
+                            found = 0;
                         }
                     }
                     else
                     {
-                        orderid = 0;
+                        found = 0;
                     }
-                    if (orderid == 0)
+                    if (found == 0)
                     {
                         noorderIDlogic.Add(obj);
                     }

@@ -16,24 +16,24 @@ namespace DAL
             SqlConnection connection = new SqlConnection(con);
             connection.Open();
             StringBuilder strSql = new StringBuilder();
-            foreach (Sku SetSk in list)
+            foreach (Sku sku in list)
             {
                 strSql = new StringBuilder();
                 List<SqlParameter> parameters = new List<SqlParameter>();
                 try
                 {
                     strSql.Append("insert into GoodsProperty(ShopId,Num_iid,Sku_id,Outer_id,Price,CostPrice,Quantity,Weight,Properties_name,Sku_spec_id,Properties,Created,Modified,Barcode) values(");
-                    strSql.Append(AddParameter(parameters, SetSk.shopid) + ",");
-                    strSql.Append(AddParameter(parameters, SetSk.num_iid) + ",");
-                    strSql.Append(AddParameter(parameters, SetSk.sku_id) + ",");
-                    strSql.Append(AddParameter(parameters, SetSk.outer_id ?? "") + ",");
-                    strSql.Append(AddParameter(parameters, SetSk.price) + ",");
-                    strSql.Append(AddParameter(parameters, SetSk.costPrice) + ",");
-                    strSql.Append(AddParameter(parameters, SetSk.quantity) + ",");
-                    strSql.Append(AddParameter(parameters, SetSk.weight) + ",");
+                    strSql.Append(AddParameter(parameters, sku.shopid) + ",");
+                    strSql.Append(AddParameter(parameters, sku.num_iid) + ",");
+                    strSql.Append(AddParameter(parameters, sku.sku_id) + ",");
+                    strSql.Append(AddParameter(parameters, sku.outer_id ?? "") + ",");
+                    strSql.Append(AddParameter(parameters, sku.price) + ",");
+                    strSql.Append(AddParameter(parameters, sku.costPrice) + ",");
+                    strSql.Append(AddParameter(parameters, sku.quantity) + ",");
+                    strSql.Append(AddParameter(parameters, sku.weight) + ",");
                     //規格名稱
                     //宝贝属性 例如颜色:红色;颜色:红色
-                    string[] pro = (SetSk.properties_name ?? "").Split(';');
+                    string[] pro = (sku.properties_name ?? "").Split(';');
                     if (pro[pro.Length - 1].Equals("update"))
                     {
                         string Pro_name = "";
@@ -48,20 +48,20 @@ namespace DAL
                         strSql.Append(AddParameter(parameters, Pro_name) + ",");
                     }
                     else
-                    { strSql.Append(AddParameter(parameters, SetSk.properties_name) + ","); }
+                    { strSql.Append(AddParameter(parameters, sku.properties_name) + ","); }
                     //規格ID
-                    strSql.Append(AddParameter(parameters, SetSk.Sku_spec_id) + ",");
+                    strSql.Append(AddParameter(parameters, sku.Sku_spec_id) + ",");
                     //自定义属性
-                    strSql.Append(AddParameter(parameters, SetSk.Properties ?? "") + ",");
-                    if (SetSk.Created.CompareTo(Convert.ToDateTime("1999-01-01 00:00:00")) > 0)
-                    { strSql.Append(AddParameter(parameters, SetSk.Created) + ","); }
+                    strSql.Append(AddParameter(parameters, sku.Properties ?? "") + ",");
+                    if (sku.Created.CompareTo(Convert.ToDateTime("1999-01-01 00:00:00")) > 0)
+                    { strSql.Append(AddParameter(parameters, sku.Created) + ","); }
                     else
                     { strSql.Append("null,"); }
-                    if (SetSk.Modified.CompareTo(Convert.ToDateTime("1999-01-01 00:00:00")) > 0)
-                    { strSql.Append(AddParameter(parameters, SetSk.Modified) + ","); }
+                    if (sku.Modified.CompareTo(Convert.ToDateTime("1999-01-01 00:00:00")) > 0)
+                    { strSql.Append(AddParameter(parameters, sku.Modified) + ","); }
                     else
                     { strSql.Append("null,"); }
-                    strSql.Append(AddParameter(parameters, SetSk.Barcode) + ")");
+                    strSql.Append(AddParameter(parameters, sku.Barcode) + ")");
                     result = result + ExecuteSql(strSql.ToString(), parameters, connection);
                 }
                 catch (Exception e)
@@ -79,18 +79,18 @@ namespace DAL
             SqlConnection connection = new SqlConnection(con);
             connection.Open();
             StringBuilder strSql = new StringBuilder();
-            foreach (Sku SetSk in list)
+            foreach (Sku sku in list)
             {
                 strSql = new StringBuilder();
                 List<SqlParameter> parameters = new List<SqlParameter>();
                 try
                 {
                     strSql.Append("update GoodsProperty set ");
-                    strSql.Append("Outer_id=" + AddParameter(parameters, SetSk.outer_id ?? "") + ",");
-                    strSql.Append("Price=" + AddParameter(parameters, SetSk.price) + ",");
-                    strSql.Append("Quantity=" + AddParameter(parameters, SetSk.quantity) + ",");
+                    strSql.Append("Outer_id=" + AddParameter(parameters, sku.outer_id ?? "") + ",");
+                    strSql.Append("Price=" + AddParameter(parameters, sku.price) + ",");
+                    strSql.Append("Quantity=" + AddParameter(parameters, sku.quantity) + ",");
                     //规格名称
-                    string[] pro = (SetSk.properties_name ?? "").Split(';');
+                    string[] pro = (sku.properties_name ?? "").Split(';');
                     if (pro[pro.Length - 1].Equals("update"))
                     {
                         string Pro_name = "";
@@ -105,24 +105,24 @@ namespace DAL
                         strSql.Append("Properties_name=" + AddParameter(parameters, Pro_name) + ",");
                     }
                     //规格ID
-                    strSql.Append("Sku_spec_id=" + AddParameter(parameters, SetSk.Sku_spec_id) + ",");
+                    strSql.Append("Sku_spec_id=" + AddParameter(parameters, sku.Sku_spec_id) + ",");
                     //自定义属性
-                    strSql.Append("Properties=" + AddParameter(parameters, SetSk.Properties ?? "") + ",");
-                    if (SetSk.Created.CompareTo(Convert.ToDateTime("1999-01-01 00:00:00")) > 0)
-                    { strSql.Append("Created=" + AddParameter(parameters, SetSk.Created) + ","); }
+                    strSql.Append("Properties=" + AddParameter(parameters, sku.Properties ?? "") + ",");
+                    if (sku.Created.CompareTo(Convert.ToDateTime("1999-01-01 00:00:00")) > 0)
+                    { strSql.Append("Created=" + AddParameter(parameters, sku.Created) + ","); }
                     else
                     { strSql.Append("Created=null,"); }
-                    if (SetSk.Modified.CompareTo(Convert.ToDateTime("1999-01-01 00:00:00")) > 0)
-                    { strSql.Append("Modified=" + AddParameter(parameters, SetSk.Modified) + ","); }
+                    if (sku.Modified.CompareTo(Convert.ToDateTime("1999-01-01 00:00:00")) > 0)
+                    { strSql.Append("Modified=" + AddParameter(parameters, sku.Modified) + ","); }
                     else
                     { strSql.Append("Modified=null,"); }
-                    strSql.Append("Barcode=" + AddParameter(parameters, SetSk.Barcode) + " ");
-                    strSql.Append("where Sku_id=" + AddParameter(parameters, SetSk.sku_id) + " and ShopId=" + shopid);
+                    strSql.Append("Barcode=" + AddParameter(parameters, sku.Barcode) + " ");
+                    strSql.Append("where Sku_id=" + AddParameter(parameters, sku.sku_id) + " and ShopId=" + shopid);
                     long rs = ExecuteSql(strSql.ToString(), parameters, connection);
                     //SQL中不存在该规格则插入
                     if (rs == 0)
                     {
-                        result = result + InsertSkuModel(SetSk, connection,Is_Syn);
+                        result = result + InsertSkuModel(sku, connection,Is_Syn);
                     }
                     result = result + rs;
                 }

@@ -17,10 +17,10 @@ namespace DAL.Custom
         {
             txtKey = "<ENCRYPTED_DES_KEY>";
             txtKey = RSADecrypt("", txtKey);
-            btnKeyGen();
+            SetKey();
             txtIV = "<ENCRYPTED_DES_IV>";
             txtIV = RSADecrypt("", txtIV);
-            btnIVGen();
+            SetIV();
             return EncryptString(Original);
         }
 
@@ -29,10 +29,10 @@ namespace DAL.Custom
         {
             txtKey = "<ENCRYPTED_DES_KEY>";
             txtKey = RSADecrypt("", txtKey);
-            btnKeyGen();
+            SetKey();
             txtIV = "<ENCRYPTED_DES_IV>";
             txtIV = RSADecrypt("", txtIV);
-            btnIVGen();
+            SetIV();
             return DecryptString(Ciphertext);
         }
 
@@ -40,7 +40,7 @@ namespace DAL.Custom
         /// <summary>
         /// 良好编程习惯-设定密钥
         /// </summary>
-        private static void btnKeyGen()
+        private static void SetKey()
         {
             mCSP = SetEnc();
             var wordBytes = System.Convert.FromBase64String(txtKey);
@@ -50,7 +50,7 @@ namespace DAL.Custom
         /// <summary>
         /// 良好编程习惯-设定向量
         /// </summary>
-        private static void btnIVGen()
+        private static void SetIV()
         {
             var wordBytes = System.Convert.FromBase64String(txtIV);
             mCSP.IV = wordBytes;
